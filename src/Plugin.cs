@@ -317,8 +317,8 @@ namespace DropTriplo
                 if (entraram == 0) aviso = "Carry weight is full. The extra did not go in.";
                 eu.Message(MessageHud.MessageType.Center, aviso);
             }
-            else if (entraram == 0) eu.Message(MessageHud.MessageType.Center, "Bag is full. The extra did not fit.");
-            else Avisar("Extra " + origem.name + " x" + entraram);
+            else if (entraram == 0 && !bateuPeso) eu.Message(MessageHud.MessageType.Center, "Bag is full. The extra did not fit.");
+            else if (entraram > 0) Avisar("Extra " + origem.name + " x" + entraram);
         }
 
         // Peso de uma unidade do item, do jeito que o jogo calcula.
